@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Specialized;
+using System.Windows.Forms;
+using MediaMallTechnologies.PlayOn.Plugin;
+using System.Runtime.CompilerServices;
+
+namespace PluginConfiguration
+{
+    internal class PluginConfig : MediaMallTechnologies.PlayOn.Plugin.PluginSettings
+    {
+        private string verifyCredentialsFunction, updateUriFunction, optionsFormFunction, helpUrl, supportUrl;
+        private ScriptBridge.LuaBridge sessionHost;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ScriptBridge.LuaBridge GetSessionHost()
+        {
+            return sessionHost;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool VerifyLoginCredentials(string userName, string password)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(verifyCredentialsFunction))
+                {
+                    ScriptBridge.LuaBridge bridge = new ScriptBridge.LuaBridge(new ScriptBridge.LuaBridge.LogHandler(base.Log));
+                    bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(7308)] = userName;
+                    bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(7328)] = password;
+                    try
+                    {
+                        return (bool)bridge.GetLuaState().nSZ7GNJTNQ(verifyCredentialsFunction)[0];
+                    }
+                    catch
+                    {
+                    }
+                    finally
+                    {
+                        bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(7308)] = null;
+                        bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(7328)] = null;
+                    }
+                }
+            }
+            catch
+            {
+            }
+            return false;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override Uri GetAvailableUpdateUri()
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(updateUriFunction))
+                {
+                    ScriptBridge.LuaBridge bridge = new ScriptBridge.LuaBridge(new ScriptBridge.LuaBridge.LogHandler(base.Log));
+                    string updateUri = bridge.GetLuaState().nSZ7GNJTNQ(updateUriFunction)[0] as string;
+                    if (!string.IsNullOrEmpty(updateUri))
+                    {
+                        return new Uri(updateUri);
+                    }
+                    else
+                    {
+                        return null;
+                    }
+                }
+            }
+            catch
+            {
+            }
+            return null;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override Form GetOptionsForm()
+        {
+            try
+            {
+                SettingsDialogs.ConfirmDialog dialog = new SettingsDialogs.ConfirmDialog(base.Info.Name + ResourceStrings.StringLookup.GetString2(7348));
+                ScriptBridge.LuaBridge bridge = new ScriptBridge.LuaBridge(new ScriptBridge.LuaBridge.LogHandler(base.Log));
+                NameValueCollection values = ((Options.Credentials.CredentialOptions)base.Info.Options).Values();
+                bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(16916)] = values;
+                EventHandler finishedHandler = new EventHandler(dialog.OnWorkFinished);
+                bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(16956)] = finishedHandler;
+                Control control = (Control)bridge.GetLuaState().nSZ7GNJTNQ(optionsFormFunction)[0];
+                dialog.HostControl(control);
+                return dialog;
+            }
+            catch
+            {
+            }
+            return null;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string GetHelpUrl()
+        {
+            return helpUrl;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string GetSupportUrl()
+        {
+            return supportUrl;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System.ComponentModel.Design;
+using System.Deployment.Application;
+using System.Drawing.Printing;
+using System.Media;
+using System.Reflection.Emit;
+using System.Resources;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.Remoting.Lifetime;
+using System.Security;
+using System.Security.Permissions;
+using System.Timers;
+using System.Windows.Forms;
+
+using MediaMallTechnologies.PlayOn.Plugin;
+
+namespace PluginServiceLocatorsB
+{
+	class SecondaryServiceLocator : PluginServiceFactories.ServiceHostFactory<PluginServicesB.ServicesPluginHostTwo>
+	{
+		#region Properties (1) 
+
+		public static SecondaryServiceLocator Instance;
+		#endregion Properties 
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void Initialize()
+		{
+			SecondaryServiceLocator locator;
+
+			locator = new SecondaryServiceLocator();
+			locator.Register(typeof(MediaMallTechnologies.PlayOn.Plugin.RegistryService), new PluginRegistryStorageB.RegistryStorageB());
+			Instance = locator;
+		}
+	}
+}

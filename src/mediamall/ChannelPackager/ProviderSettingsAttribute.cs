@@ -1,0 +1,8 @@
+using MediaMallTechnologies.PlayOn.Plugin;
+
+namespace Settings.Attributes
+{
+    class ProviderSettingsAttribute : SettingsAttribute
+    {
+    }
+}
