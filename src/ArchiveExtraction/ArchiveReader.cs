@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using BOQt3jsw9e0CE09sEKZ;
 
 namespace ArchiveExtraction
 {

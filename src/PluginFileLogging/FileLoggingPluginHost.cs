@@ -26,6 +26,15 @@ namespace PluginFileLogging
 		private string logFilePath;
 		private object lockObject;
 
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected FileLoggingPluginHost(string pluginServerPath, string pluginLibraryPath)
+		{
+			mDescription = pluginLibraryPath;
+			mEffectiveUrl = Path.Combine(Path.GetTempPath(), pluginServerPath);
+			logFilePath = mEffectiveUrl + ".log";
+			lockObject = new object();
+		}
+
 		#region Methods (1) 
 
 		// Public Methods (1) 

@@ -9,7 +9,6 @@ using ScriptPlugins;
 using PluginServiceLocatorsB;
 using PluginServiceLocators;
 using PluginHosting;
-using amvbfiUnQpC8F263aB7;
 using BackgroundLoading;
 using Sandbox;
 using YnrLTqfb7uGlyuhxmHB;
@@ -48,6 +47,19 @@ namespace PluginPackager
         private List<TextBox> requiredTextBoxes;
         private List<Control> editableControls;
         private string tempDirectory;
+
+        [System.Runtime.CompilerServices.MethodImplAttribute(
+            System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public PluginPackagerForm()
+        {
+            requiredTextBoxes = new List<TextBox>();
+            editableControls = new List<Control>();
+            InitializeComponent();
+            requiredTextBoxes.AddRange(new TextBox[] { nameTextBox, versionTextBox, descriptionTextBox, imagePathTextBox,
+                linkTextBox, pluginFolderTextBox, outputFolderTextBox });
+            editableControls.AddRange(new Control[] { nameTextBox, versionTextBox, descriptionTextBox, imagePathTextBox,
+                browseImageButton, linkTextBox, optionCheckBox });
+        }
         [System.Runtime.CompilerServices.MethodImplAttribute(
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
@@ -556,7 +568,7 @@ namespace PluginPackager
                 AsyncLoader<SandboxedPlugin>.Log =
                     new AsyncLoader<SandboxedPlugin>.LogHandler(LoaderLog);
                 SandboxedPlugin plugin = new SandboxedPlugin(path,
-                    AppDomainSandbox.TrustLevel.Full, LoadMode.Normal);
+                    AppDomainSandbox.TrustLevel.Fullest, LoadMode.Normal);
                 AsyncLoader<SandboxedPlugin>.StartLoader(plugin);
                 name = ((Plugin)plugin.GetSettings()).Info.Name;
                 version = ((Plugin)plugin.GetSettings()).Info.Version;
@@ -585,6 +597,7 @@ namespace PluginPackager
         [System.Runtime.CompilerServices.MethodImplAttribute(
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void LoaderLog(string message) {
+            AppendLog(message);
         }
 
         [System.Runtime.CompilerServices.MethodImplAttribute(

@@ -18,7 +18,7 @@ namespace PluginServiceFactories
 {
 	abstract class ServiceHostFactory<H> : PluginHostFactories.PluginHostFactory where H : PluginHost
 	{
-		private ServiceCollection mServiceCollection;
+		private ServiceCollection mServiceCollection = new ServiceCollection();
 
 		#region Methods (2) 
 

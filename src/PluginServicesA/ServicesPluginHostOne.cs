@@ -16,6 +16,12 @@ namespace PluginServicesA
 {
 	class ServicesPluginHostOne : PluginFileLogging.FileLoggingPluginHost
 	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ServicesPluginHostOne(string pluginServerPath, string pluginLibraryPath)
+			: base(pluginServerPath, pluginLibraryPath)
+		{
+		}
+
 		#region Properties (1) 
 
 		public override ServiceCollection Services

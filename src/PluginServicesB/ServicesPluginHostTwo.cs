@@ -16,6 +16,12 @@ namespace PluginServicesB
 {
 	class ServicesPluginHostTwo : PluginFileLogging.FileLoggingPluginHost
 	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ServicesPluginHostTwo(string pluginServerPath, string pluginLibraryPath)
+			: base(pluginServerPath, pluginLibraryPath)
+		{
+		}
+
 		#region Properties (1) 
 
 		public override ServiceCollection Services

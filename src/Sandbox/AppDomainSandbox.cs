@@ -16,6 +16,15 @@ namespace Sandbox
 {
     static class AppDomainSandbox
     {
+        internal enum TrustLevel
+        {
+            Fullest,
+            Safer,
+            Default,
+            Nothig,
+            Trusted
+        }
+
         #region SandboxLoader
         internal class SandboxLoader : MarshalByRefObject
 
@@ -35,6 +44,12 @@ namespace Sandbox
                         }
                     }
                 }
+            }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public SandboxLoader()
+            {
+                EnsureIndex();
+                AppDomain.CurrentDomain.AssemblyResolve += ResolveAssembly;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             private Assembly ResolveAssembly(Object sender, ResolveEventArgs args)
@@ -87,6 +102,14 @@ namespace Sandbox
             #region AssemblyIndex
             class AssemblyIndex : Dictionary<String, String>
             {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                public AssemblyIndex()
+                {
+                    AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+                    IndexDirectoryTree(Path.Combine(setup.ApplicationBase, setup.PrivateBinPath ?? String.Empty));
+                    IndexDirectory(Path.GetDirectoryName(typeof(AssemblyIndex).Assembly.Location));
+                }
+
                 #region IndexDirectory
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 private void IndexDirectory(String directory)
@@ -173,8 +196,16 @@ namespace Sandbox
         [SecurityTreatAsSafe]
         internal static PermissionSet GetPermissionSet(TrustLevel level)
         {
-            ApplicationTrust trust = (ApplicationTrust)
-            AppDomain.CurrentDomain.ApplicationTrust;
+            ApplicationTrust trust = null;
+            try
+            {
+                trust = (ApplicationTrust)
+                AppDomain.CurrentDomain.ApplicationTrust;
+            }
+            catch(NotImplementedException)
+            {
+                // Mono has no ApplicationTrust: the policy below resolves the grant set instead
+            }
             String name;
             if(level == TrustLevel.Fullest)
             {
@@ -275,12 +306,12 @@ namespace Sandbox
                 permissions.AddPermission(new FileIOPermission(
                 FileIOPermissionAccess.Read |
                 FileIOPermissionAccess.PathDiscovery,
-                System.IO.Path.Combine(
+                System.IO.Path.GetFullPath(System.IO.Path.Combine(
                 Environment.GetFolderPath(
                 Environment.SpecialFolder.System), @"System" +
                 System.IO.Path.DirectorySeparatorChar +
                 "Windows" + System.IO.Path.DirectorySeparatorChar +
-                "win32k.sys")));
+                "win32k.sys"))));
                 permissions.AddPermission(new UIPermission(
                 PermissionState.Unrestricted));
                 permissions.AddPermission(new WebPermission(

@@ -10,6 +10,14 @@ namespace SandboxExceptions
     Exception,
     ISerializable
     {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public SandboxException(String appDomainName, Exception innerException)
+            : base(appDomainName + ": " + (innerException == null ? String.Empty : innerException.Message), innerException)
+        {
+            this.appDomainName = appDomainName;
+            this.module = innerException == null ? null : innerException.Source;
+        }
+
         #region AppDomainName
         String appDomainName;
         public String AppDomainName

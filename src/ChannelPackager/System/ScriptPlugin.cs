@@ -12,6 +12,11 @@ namespace ScriptPlugins {
         private PluginConfig config;
         private Object result;
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public ScriptPlugin(String path) {
+            filePath = path;
+        }
+
         #region public methods
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -1,4 +1,3 @@
-using Util;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -7,7 +6,7 @@ namespace PropertyBag
 {
 	public class PropertyBag2 : IDictionary<string, Object>
 	{
-		private Dictionary<string, Object> dictionary;
+		private Dictionary<string, Object> dictionary = new Dictionary<string, Object>();
 
 		#region IDictionary<string,object> implementation
 

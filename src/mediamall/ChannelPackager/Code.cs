@@ -9,8 +9,26 @@ using Options.Credentials;
 using ResourceStrings;
 namespace Plugins.Registry
 {
+    [Serializable]
     class RegistryOptionsPlugin : PluginInfo
     {
+        public RegistryOptionsPlugin()
+        {
+        }
+
+        public RegistryOptionsPlugin(IPlayOnProviderSettings settings, PluginHost host, string path, string version)
+        {
+            Host = host;
+            Module = path;
+            ID = settings.ID;
+            Name = settings.Name;
+            Description = settings.Description;
+            Link = settings.Link;
+            Image = settings.Image;
+            Enabled = true;
+            Version = version;
+        }
+
         internal override PluginOptions LoadOptions()
         {
 			NameValueCollection opts = new NameValueCollection();
@@ -21,7 +39,7 @@ namespace Plugins.Registry
 				{
 					XmlDocument doc = new XmlDocument();
 					doc.LoadXml(buf);
-					foreach (XmlNode node in doc.SelectNodes("//options/option"))
+					foreach (XmlNode node in doc.SelectNodes("//options/*"))
 					{
 						opts.Add(node.Name, node.InnerText);
 					}

@@ -7,6 +7,12 @@ namespace Options.Credentials
     class CredentialOptions : PluginOptions
     {
         private NameValueCollection Options_;
+
+        public CredentialOptions(NameValueCollection options)
+        {
+            Options_ = options;
+        }
+
         public NameValueCollection Values
         {
             get

@@ -10,6 +10,12 @@ namespace Settings.Provider
     class ProviderPluginSettings : PluginSettings
     {
         private IPlayOnProviderSettings settings;
+
+        public ProviderPluginSettings(IPlayOnProviderSettings settings)
+        {
+            this.settings = settings;
+        }
+
         public override bool VerifyLoginCredentials(string username, string password)
         {
             return this.settings.TestLogin(username, password);

@@ -1,0 +1,20 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace AppStartup
+{
+    internal static class Bootstrap
+    {
+        private static bool initialized;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Initialize()
+        {
+            if (initialized)
+                return;
+            initialized = true;
+            Diagnostics2.Logger.LogFilePath = Path.Combine(Path.GetTempPath(), "ChannelPackager.log");
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace VFoLmeUX8khKkUbZOFD
+{
+    public enum TargetPlatform
+    {
+        Any,
+        Windows,
+        MacOSX,
+        Linux
+    }
+}

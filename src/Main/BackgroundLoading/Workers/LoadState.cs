@@ -1,0 +1,11 @@
+namespace BackgroundLoading
+{
+    internal enum LoadState
+    {
+        NotLoaded,
+        Loaded,
+        Disabled,
+        Skipped,
+        Failed
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Vd6OaJq7KfTxDNGZsTm
+{
+    internal static class NativeMethods
+    {
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        internal struct OsVersionInfo
+        {
+            public int O7x1CULbbq;
+            public int MajorVersion;
+            public int MinorVersion;
+            public int BuildNumber;
+            public int PlatformId;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+            public string CSDVersion;
+            public short ServicePackMajor;
+            public short ServicePackMinor;
+            public short SuiteMask;
+            public byte AdQr4y0wBu;
+            public byte Reserved;
+        }
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, EntryPoint = "GetVersionExW")]
+        private static extern bool GetVersionEx(ref OsVersionInfo versionInfo);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool BFX1nw4dMe(ref OsVersionInfo versionInfo)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return false;
+            }
+            return GetVersionEx(ref versionInfo);
+        }
+    }
+}

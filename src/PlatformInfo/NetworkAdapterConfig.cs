@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace e8TyK4qzPdVpoIAuguK
+{
+    internal class NetworkAdapterConfig
+    {
+        public string Name;
+        public string Description;
+        public string MacAddress;
+        public List<string> Addresses = new List<string>();
+    }
+}

@@ -1,0 +1,6 @@
+namespace MyReaderWriter
+{
+    public class EventPayload
+    {
+    }
+}
