@@ -4,4 +4,4 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build tests/ChannelPackager.Tests/ChannelPackager.Tests.csproj -c Release -nologo -v quiet
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
-xvfb-run -a mono "$runner" tests/ChannelPackager.Tests/bin/Release/net48/ChannelPackager.Tests.dll -parallel none -noappdomain "$@"
+timeout 1200 xvfb-run -a mono "$runner" tests/ChannelPackager.Tests/bin/Release/net48/ChannelPackager.Tests.dll -parallel none -noappdomain "$@"

@@ -141,6 +141,58 @@ namespace ChannelPackager.Tests
             Assert.Empty(Directory.GetFiles(field == "outputFolderTextBox" ? Path.GetTempPath() : output, "Demo_*"));
         }
 
+        private static void WhenDialogOpens(Action<Form> answer)
+        {
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "DialogForm");
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                answer(dialog);
+            };
+            timer.Start();
+        }
+
+        private static void Choose(Form dialog, string file)
+        {
+            dialog.Controls.OfType<ComboBox>().ElementAt(1).Text = file;
+            dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+        }
+
+        [Fact]
+        public void ChosenLogoIsShownAndAFileThatIsNoImageIsLogged()
+        {
+            string logo = Path.Combine(NewFolder(), "logo.png");
+            WritePng(logo, System.Drawing.Color.Red);
+            WhenDialogOpens(dialog => Choose(dialog, logo));
+            Call(form, "BrowseImageClick", null, EventArgs.Empty);
+            Assert.Equal(logo, Field<TextBox>(form, "imagePathTextBox").Text);
+            Assert.NotNull(Field<PictureBox>(form, "imagePictureBox").Image);
+
+            string text = Path.Combine(NewFolder(), "notes.png");
+            File.WriteAllText(text, "not an image");
+            WhenDialogOpens(dialog => Choose(dialog, text));
+            Call(form, "BrowseImageClick", null, EventArgs.Empty);
+            Assert.Equal(logo, Field<TextBox>(form, "imagePathTextBox").Text);
+            Assert.StartsWith("Error: ", Log);
+        }
+
+        [Fact]
+        public void ChosenOutputFolderGoesIntoItsField()
+        {
+            WhenDialogOpens(delegate(Form dialog)
+            {
+                TreeView tree = dialog.Controls.OfType<TreeView>().First();
+                tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "Personal");
+                dialog.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+            Call(form, "BrowseOutputClick", null, EventArgs.Empty);
+            Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Field<TextBox>(form, "outputFolderTextBox").Text);
+        }
+
         [Fact]
         public void HelpThatNoBrowserCanOpenIsLogged()
         {
