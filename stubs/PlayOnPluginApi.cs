@@ -114,25 +114,34 @@ namespace MediaMallTechnologies.PlayOn.Plugin
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public PluginInfo(PluginHost host, string path, Assembly assembly, SettingsAttribute settingsAttribute)
+        protected PluginInfo(PluginHost host, string path, string id, string name, string description, string link, object image,
+            bool enabled, string version)
         {
             Host = host;
             Module = path;
-            ID = settingsAttribute.ID;
-            Name = settingsAttribute.Name;
-            Description = settingsAttribute.Description;
-            Link = settingsAttribute.Link;
-            Enabled = settingsAttribute.Enabled;
-            Version = assembly.GetName().Version.ToString();
-            string image = settingsAttribute.Image;
-            if (image != null && image.StartsWith("res://"))
-            {
-                using (System.IO.Stream stream = assembly.GetManifestResourceStream(image.Substring("res://".Length)))
-                {
-                    if (stream != null)
-                        Image = System.Drawing.Image.FromStream(stream);
-                }
-            }
+            ID = id;
+            Name = name;
+            Description = description;
+            Link = link;
+            Image = image;
+            Enabled = enabled;
+            Version = version;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public PluginInfo(PluginHost host, string path, Assembly assembly, SettingsAttribute settingsAttribute)
+            : this(host, path, settingsAttribute.ID, settingsAttribute.Name, settingsAttribute.Description, settingsAttribute.Link,
+                  LoadImage(assembly, settingsAttribute.Image), settingsAttribute.Enabled, assembly.GetName().Version.ToString())
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Image LoadImage(Assembly assembly, string image)
+        {
+            if (image == null || !image.StartsWith("res://"))
+                return null;
+            System.IO.Stream stream = assembly.GetManifestResourceStream(image.Substring("res://".Length));
+            return stream == null ? null : System.Drawing.Image.FromStream(stream);
         }
 
         public PluginOptions Options

@@ -93,24 +93,21 @@ internal class ContentFilter : PathMatcher
 
     public override bool Evaluate(string path)
     {
-        bool result = Left.Evaluate(path);
-        switch (Conjunction)
-        {
-            case ItemType.AND: return result && right.Evaluate(path);
-            case ItemType.OR: return result || right.Evaluate(path);
-            case ItemType.XOR: return result ^ right.Evaluate(path);
-            default: throw new ArgumentException(Conjunction.ToString());
-        }
+        return Combine(Left.Evaluate(path), delegate { return right.Evaluate(path); });
     }
 
     public override bool Evaluate(ArchiveReader entry)
     {
-        bool result = Left.Evaluate(entry);
+        return Combine(Left.Evaluate(entry), delegate { return right.Evaluate(entry); });
+    }
+
+    private bool Combine(bool left, Func<bool> rightResult)
+    {
         switch (Conjunction)
         {
-            case ItemType.AND: return result && right.Evaluate(entry);
-            case ItemType.OR: return result || right.Evaluate(entry);
-            case ItemType.XOR: return result ^ right.Evaluate(entry);
+            case ItemType.AND: return left && rightResult();
+            case ItemType.OR: return left || rightResult();
+            case ItemType.XOR: return left ^ rightResult();
             default: throw new ArgumentException(Conjunction.ToString());
         }
     }

@@ -17,16 +17,8 @@ namespace Plugins.Registry
         }
 
         public RegistryOptionsPlugin(IPlayOnProviderSettings settings, PluginHost host, string path, string version)
+            : base(host, path, settings.ID, settings.Name, settings.Description, settings.Link, settings.Image, true, version)
         {
-            Host = host;
-            Module = path;
-            ID = settings.ID;
-            Name = settings.Name;
-            Description = settings.Description;
-            Link = settings.Link;
-            Image = settings.Image;
-            Enabled = true;
-            Version = version;
         }
 
         internal override PluginOptions LoadOptions()
