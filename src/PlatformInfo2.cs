@@ -124,33 +124,57 @@ namespace PlatformDetection
 			try
 			{
 				RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(ResourceStrings.StringLookup.GetString2(23698));
-				foreach (string name in registryKey.GetSubKeyNames())
+				foreach (string name in registryKey == null ? new string[0] : registryKey.GetSubKeyNames())
 				{
-					RegistryKey registryKey2 = registryKey.OpenSubKey(name);
-					string text = registryKey2.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
-					if (((string)displayName).Equals(text, StringComparison.OrdinalIgnoreCase))
+					try
 					{
-						return true;
+						using (RegistryKey registryKey2 = registryKey.OpenSubKey(name))
+						{
+							string text = registryKey2.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
+							if (((string)displayName).Equals(text, StringComparison.OrdinalIgnoreCase))
+							{
+								return true;
+							}
+						}
+					}
+					catch
+					{
 					}
 				}
 				registryKey = Registry.LocalMachine.OpenSubKey(ResourceStrings.StringLookup.GetString2(23698));
-				foreach (string name2 in registryKey.GetSubKeyNames())
+				foreach (string name2 in registryKey == null ? new string[0] : registryKey.GetSubKeyNames())
 				{
-					RegistryKey registryKey3 = registryKey.OpenSubKey(name2);
-					string text3 = registryKey3.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
-					if (((string)displayName).Equals(text3, StringComparison.OrdinalIgnoreCase))
+					try
 					{
-						return true;
+						using (RegistryKey registryKey3 = registryKey.OpenSubKey(name2))
+						{
+							string text3 = registryKey3.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
+							if (((string)displayName).Equals(text3, StringComparison.OrdinalIgnoreCase))
+							{
+								return true;
+							}
+						}
+					}
+					catch
+					{
 					}
 				}
 				registryKey = Registry.LocalMachine.OpenSubKey(ResourceStrings.StringLookup.GetString2(23830));
-				foreach (string name3 in registryKey.GetSubKeyNames())
+				foreach (string name3 in registryKey == null ? new string[0] : registryKey.GetSubKeyNames())
 				{
-					RegistryKey registryKey4 = registryKey.OpenSubKey(name3);
-					string text4 = registryKey4.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
-					if (((string)displayName).Equals(text4, StringComparison.OrdinalIgnoreCase))
+					try
 					{
-						return true;
+						using (RegistryKey registryKey4 = registryKey.OpenSubKey(name3))
+						{
+							string text4 = registryKey4.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
+							if (((string)displayName).Equals(text4, StringComparison.OrdinalIgnoreCase))
+							{
+								return true;
+							}
+						}
+					}
+					catch
+					{
 					}
 				}
 			}
@@ -301,7 +325,7 @@ namespace PlatformDetection
 				text += ResourceStrings.StringLookup.GetString2(24298);
 			}
 			OperatingSystem operatingSystem = Environment.OSVersion;
-			bool flag = operatingSystem.Version.Major >= 6 && operatingSystem.Version.Minor >= 1;
+			bool flag = operatingSystem.Version.Major > 6 || (operatingSystem.Version.Major == 6 && operatingSystem.Version.Minor >= 1);
 			if (flag)
 			{
 				text = string.Concat(new object[]
@@ -401,11 +425,13 @@ namespace PlatformDetection
 			try
 			{
 				string text = ResourceStrings.StringLookup.GetString2(24772);
-				WebBrowser webBrowser = new WebBrowser();
-				webBrowser.Url = new Uri(ResourceStrings.StringLookup.GetString2(24976));
-				webBrowser.Document.Write(text);
-				webBrowser.Document.InvokeScript(ResourceStrings.StringLookup.GetString2(25002));
-				result = webBrowser.DocumentText.Substring(text.Length);
+				using (WebBrowser webBrowser = new WebBrowser())
+				{
+					webBrowser.Url = new Uri(ResourceStrings.StringLookup.GetString2(24976));
+					webBrowser.Document.Write(text);
+					webBrowser.Document.InvokeScript(ResourceStrings.StringLookup.GetString2(25002));
+					result = webBrowser.DocumentText.Substring(text.Length);
+				}
 				remoteText = result;
 			}
 			catch

@@ -6,15 +6,15 @@ namespace AppStartup
 {
     internal static class Bootstrap
     {
-        private static bool initialized;
+        private static volatile bool initialized;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initialize()
         {
             if (initialized)
                 return;
-            initialized = true;
             Diagnostics2.Logger.LogFilePath = Path.Combine(Path.GetTempPath(), "ChannelPackager.log");
+            initialized = true;
         }
     }
 }

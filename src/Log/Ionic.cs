@@ -217,7 +217,7 @@ namespace App.ITunes
                     settings.XmlResolver = null;
                     settings.IgnoreWhitespace = true;
                     settings.DtdProcessing = DtdProcessing.Ignore;
-                    using (FileStream input = new FileStream((string)path, FileMode.Open))
+                    using (FileStream input = new FileStream((string)path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         using (XmlReader reader = XmlReader.Create(input, settings))
                         {
@@ -414,7 +414,7 @@ namespace App.ITunes
                     Uri uri = new Uri(path);
                     if (uri.HostNameType != UriHostNameType.Unknown)
                     {
-                        path = uri.LocalPath;
+                        return uri.LocalPath;
                     }
                     return HttpUtility.UrlDecode(path);
                 }

@@ -78,6 +78,10 @@ namespace PluginFileLogging
 									}
 									catch
 									{
+										if (fs == null)
+											fs = new FileStream(logFilePath, FileMode.Append, System.Security.AccessControl.FileSystemRights.AppendData, FileShare.ReadWrite, 4096, FileOptions.None);
+										if (sw == null)
+											sw = new StreamWriter(fs, UTF8Encoding.UTF8);
 									}
 								}
 							}

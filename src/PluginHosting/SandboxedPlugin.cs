@@ -34,10 +34,11 @@ namespace PluginHosting
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Load()
         {
+            AppDomain domain = null;
             try
             {
                 AppDomainSandbox.TrustLevel level = new StrongNameChecker().CheckTrustLevel(path, trustLevel);
-                AppDomain domain = AppDomainSandbox.CreateSandbox(path, level);
+                domain = AppDomainSandbox.CreateSandbox(path, level);
                 PluginLoader loader = (PluginLoader)domain.CreateInstanceFromAndUnwrap(typeof(PluginLoader).Assembly.Location, typeof(PluginLoader).FullName);
                 loader.LoadPlugin(path, mode, PrimaryServiceLocator.Instance);
                 settings = loader.Settings;
@@ -45,6 +46,8 @@ namespace PluginHosting
             }
             catch (Exception ex)
             {
+                if (domain != null)
+                    AppDomainSandbox.UnloadSandbox(domain.FriendlyName);
                 FinishLoad(LoadState.Failed, ex);
                 throw;
             }

@@ -467,6 +467,8 @@ namespace PluginPackager
                 dialog.RestoreDirectory = true;
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
+                    if (imagePictureBox.Image != null)
+                        imagePictureBox.Image.Dispose();
                     imagePictureBox.Image = Image.FromFile(dialog.FileName);
                     imagePathTextBox.Text = dialog.FileName;
                 }
@@ -587,6 +589,8 @@ namespace PluginPackager
             }
 
             linkTextBox.Text = link;
+            if (imagePictureBox.Image != null)
+                imagePictureBox.Image.Dispose();
             imagePictureBox.Image = image;
             string imagePath = tempDirectory + ResourceStrings.StringLookup.GetString2(21756);
             image.Save(tempDirectory + ResourceStrings.StringLookup.GetString2(21756),

@@ -277,6 +277,7 @@ namespace Sandbox
 
             System.Reflection.Assembly entryAssembly = System.Reflection.Assembly.
             GetEntryAssembly();
+            AppDomain domain = null;
             try
             {
                 PermissionSet permissions = GetPermissionSet(trustLevel);
@@ -325,10 +326,6 @@ namespace Sandbox
                 permissions.AddPermission(new SecurityPermission(
                 SecurityPermissionFlag.ControlEvidence));
                 permissions.AddPermission(new SecurityPermission(
-                SecurityPermissionFlag.UnmanagedCode));
-                permissions.AddPermission(new SecurityPermission(
-                SecurityPermissionFlag.AllFlags));
-                permissions.AddPermission(new SecurityPermission(
                 SecurityPermissionFlag.Execution));
                 permissions.Assert();
                 permissions.Demand();
@@ -360,7 +357,7 @@ namespace Sandbox
     
                 {
                     Guid id = Guid.NewGuid();
-                    AppDomain domain =
+                    domain =
                     AppDomain.CreateDomain(domainPrefix +
                     id.ToString(),
                     AppDomain.CurrentDomain.Evidence, setup, permissions,
@@ -392,6 +389,8 @@ namespace Sandbox
             }
             catch
             {
+                if(domain != null)
+                    AppDomain.Unload(domain);
                 throw;
             }
         }
@@ -480,6 +479,7 @@ namespace Sandbox
 
                 copy = new AppDomain[domains.Count];
                 domains.Values.CopyTo(copy, 0);
+                domains.Clear();
             }
             AppDomain[] all = copy;
             for(int i = 0; i < all.Length;

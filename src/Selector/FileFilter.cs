@@ -305,7 +305,7 @@ public partial class FileFilter
 
     public override string ToString()
     {
-        return ResourceStrings.StringLookup.GetString2(28012) + matcher.ToString() + ResourceStrings.StringLookup.GetString2(8636);
+        return ResourceStrings.StringLookup.GetString2(28012) + Expression + ResourceStrings.StringLookup.GetString2(8636);
     }
 
     private bool Evaluate(string fileName) { bool result = matcher.Evaluate(fileName); return result; }

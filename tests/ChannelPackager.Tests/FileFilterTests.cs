@@ -87,9 +87,10 @@ namespace ChannelPackager.Tests
         }
 
         [Fact]
-        public void NoExpressionThrows()
+        public void NoExpressionThrowsOnlyWhenSearching()
         {
             Assert.Throws<ArgumentException>(() => new FileFilter().EnumerateFiles(root, true));
+            Assert.Equal("FileFilter()", new FileFilter { Expression = " " }.ToString());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using App.ITunes;
@@ -45,6 +46,27 @@ namespace ChannelPackager.Tests
         }
 
         [Fact]
+        public void ReadsLibraryHeldOpenByTheMusicApplication()
+        {
+            using (new FileStream(library, FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
+                Assert.Equal(dir + "/My Music/", ITunesLocator.GetLocationFromFile(prefs));
+        }
+
+        [Fact]
+        public void BagLookupOfAnotherTypeIsNotFound()
+        {
+            PropertyBag2 bag = (PropertyBag2)Assert.Single(ITunesLocator.ReadPlist(library, null));
+            PropertyBag2 tracks;
+            List<object> list;
+            string text;
+            Assert.True(bag.TryGetBag("Tracks", out tracks));
+            Assert.False(bag.TryGetBag("Music Folder", out tracks));
+            Assert.False(bag.TryGetList("Tracks", out list));
+            Assert.False(bag.TryGetString("Tracks", out text));
+            Assert.True(bag.TryGetString("Music Folder", out text));
+        }
+
+        [Fact]
         public void KeyFilterKeepsOnlyMatchingKey()
         {
             Assert.Empty((PropertyBag2)Assert.Single(ITunesLocator.ReadPlist(library, "No Such Key")));
@@ -55,6 +77,7 @@ namespace ChannelPackager.Tests
         [InlineData("file://localhost///tmp/x/a%20b.mp3", "/tmp/x/a b.mp3")]
         [InlineData("file:///tmp/x/a%20b.mp3", "/tmp/x/a b.mp3")]
         [InlineData("file://localhost/tmp/x/a.mp3", "")]
+        [InlineData("file://localhost///tmp/x/a+b%2541.mp3", "/tmp/x/a+b%41.mp3")]
         public void ToLocalFilePath(string location, string expected)
         {
             Assert.Equal(expected, ITunesLocator.ToLocalFilePath(location));

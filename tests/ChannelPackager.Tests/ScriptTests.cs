@@ -123,6 +123,19 @@ namespace ChannelPackager.Tests
         }
 
         [Fact]
+        public void BatchWaitsForItsScriptsAfterAnEarlierLoad()
+        {
+            string folder = NewFolder();
+            Assert.Equal(LoadState.Loaded, Load(Write(folder, "quick.lua", "name = 'Quick'\nid = 'quick'\n")).GetState());
+            ScriptPlugin slow = new ScriptPlugin(Write(folder, "slow.lua",
+                "local x = 0\nfor i = 1, 1000000 do x = x + i end\nname = 'Slow'\nid = 'slow'\n"));
+
+            AsyncLoader<ScriptPlugin>.LoadBatch(new List<AsyncLoader<ScriptPlugin>> { slow }, 30);
+
+            Assert.Equal(LoadState.Loaded, slow.GetState());
+        }
+
+        [Fact]
         public void LoadAllLoadsEveryScriptOfTheDataFolder()
         {
             DataPathProvider.Instance().EnsureDataFolder();

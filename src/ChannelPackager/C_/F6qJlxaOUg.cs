@@ -22,7 +22,9 @@ namespace PathSettings
         {
             bool value = false;
 
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(GetRegistrySubKey());
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(GetRegistrySubKey());
+            if (key == null)
+                return value;
             string text = (string)key.GetValue(name, ResourceStrings.StringLookup.GetString2(628));
             key.Close();
 

@@ -50,7 +50,7 @@ namespace PropertyBag
 			{
 				value = null;
 			}
-			return found;
+			return value != null;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -66,7 +66,7 @@ namespace PropertyBag
 			{
 				value = null;
 			}
-			return found;
+			return value != null;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool TryGetBool(string key, out bool value)
@@ -190,7 +190,7 @@ namespace PropertyBag
 			{
 				value = null;
 			}
-			return found;
+			return value != null;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool TryGetValue(string key, out object value)

@@ -116,7 +116,11 @@ namespace BackgroundLoading
                 return;
             }
             lock (AsyncLoader<T>.GetSyncRoot())
+            {
+                AsyncLoader<T>.loadingFinishedEvent.Reset();
+                AsyncLoader<T>.handlersFinishedEvent.Reset();
                 AsyncLoader<T>.pendingLoaders.AddRange(loaders);
+            }
             foreach (AsyncLoader<T> loader in loaders)
                 loader.LoadInBackground();
             var r = AsyncLoader<T>.loadingFinishedEvent.WaitOne(c * 1000, false);
@@ -201,7 +205,7 @@ namespace BackgroundLoading
                 {
                     AsyncLoader<T>.completingLoaders.Add(this);
                 }
-                if (AsyncLoader<T>.pendingLoaders.Count == 0)
+                if (removed && AsyncLoader<T>.pendingLoaders.Count == 0)
                 {
                     allLoaded = true;
                 }
