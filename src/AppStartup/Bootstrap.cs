@@ -13,7 +13,7 @@ namespace AppStartup
         {
             if (initialized)
                 return;
-            Diagnostics2.Logger.LogFilePath = Path.Combine(Path.GetTempPath(), "ChannelPackager.log");
+            Diagnostics.Logger.LogFilePath = Path.Combine(Path.GetTempPath(), "ChannelPackager.log");
             initialized = true;
         }
     }

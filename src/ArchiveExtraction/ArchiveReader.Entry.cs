@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
-using BOQt3jsw9e0CE09sEKZ;
 
 namespace ArchiveExtraction
 {

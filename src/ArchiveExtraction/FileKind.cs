@@ -1,4 +1,4 @@
-namespace BOQt3jsw9e0CE09sEKZ
+namespace ArchiveExtraction
 {
     public enum FileKind
     {

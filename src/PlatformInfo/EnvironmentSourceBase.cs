@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace KkJ4vpfqa7r8irOLHDO
+namespace PlatformInfo
 {
     internal interface EnvironmentSourceBase
     {
@@ -9,8 +9,8 @@ namespace KkJ4vpfqa7r8irOLHDO
         string GetVersionText();
         bool IsEnabled();
         List<string> GetFileList();
-        List<UvRSKJqCEInxH2Z47kU.ItemRecord> GetItemRecords();
-        List<e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig> GetServiceEntries();
+        List<ItemRecord> GetItemRecords();
+        List<NetworkAdapterConfig> GetServiceEntries();
         DateTime GetTimestamp();
         bool HasUpdate();
         string GetPackageLabel();

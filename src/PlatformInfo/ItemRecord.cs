@@ -1,4 +1,4 @@
-namespace UvRSKJqCEInxH2Z47kU
+namespace PlatformInfo
 {
     internal class ItemRecord
     {

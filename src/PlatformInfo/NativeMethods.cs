@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace Vd6OaJq7KfTxDNGZsTm
+namespace PlatformInfo
 {
     internal static class NativeMethods
     {

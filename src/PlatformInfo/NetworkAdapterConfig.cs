@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace e8TyK4qzPdVpoIAuguK
+namespace PlatformInfo
 {
     internal class NetworkAdapterConfig
     {

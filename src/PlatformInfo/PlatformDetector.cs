@@ -7,7 +7,7 @@ namespace PlatformInfo
 {
     internal static class PlatformDetector
     {
-        private static KkJ4vpfqa7r8irOLHDO.EnvironmentSourceBase environmentSource;
+        private static EnvironmentSourceBase environmentSource;
         [MethodImpl(MethodImplOptions.NoInlining)] static PlatformDetector()
         {
             AppStartup.Bootstrap.Initialize();
@@ -27,9 +27,9 @@ namespace PlatformInfo
         [MethodImpl(MethodImplOptions.NoInlining)] public static string GetOperatingSystemName()
         {
             System.OperatingSystem osVersion = System.Environment.OSVersion;
-            Vd6OaJq7KfTxDNGZsTm.NativeMethods.OsVersionInfo versionInfo = new Vd6OaJq7KfTxDNGZsTm.NativeMethods.OsVersionInfo();
-            versionInfo.O7x1CULbbq = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Vd6OaJq7KfTxDNGZsTm.NativeMethods.OsVersionInfo));
-            Vd6OaJq7KfTxDNGZsTm.NativeMethods.BFX1nw4dMe(ref versionInfo);
+            NativeMethods.OsVersionInfo versionInfo = new NativeMethods.OsVersionInfo();
+            versionInfo.O7x1CULbbq = System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeMethods.OsVersionInfo));
+            NativeMethods.BFX1nw4dMe(ref versionInfo);
             string name = ResourceStrings.StringLookup.GetString2(15954);
             switch (osVersion.Platform)
             {
@@ -49,7 +49,7 @@ namespace PlatformInfo
                                 name = ResourceStrings.StringLookup.GetString2(16206);
                             else if (osVersion.Version.Minor == 2)
                             {
-                                if (nxuQPcqiLNIK4kkWiR2.StringUtilities.cU4rb283Vh(89) == 0)
+                                if (StringUtilities.cU4rb283Vh(89) == 0)
                                     name = ResourceStrings.StringLookup.GetString2(16278);
                                 else
                                     name = ResourceStrings.StringLookup.GetString2(16230);
@@ -152,11 +152,11 @@ namespace PlatformInfo
         {
             return environmentSource.GetFileList();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] public static List<UvRSKJqCEInxH2Z47kU.ItemRecord> GetItemRecordList()
+        [MethodImpl(MethodImplOptions.NoInlining)] public static List<ItemRecord> GetItemRecordList()
         {
             return environmentSource.GetItemRecords();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] public static List<e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig> GetServiceEntryList()
+        [MethodImpl(MethodImplOptions.NoInlining)] public static List<NetworkAdapterConfig> GetServiceEntryList()
         {
             return environmentSource.GetServiceEntries();
         }

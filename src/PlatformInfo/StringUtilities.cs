@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace nxuQPcqiLNIK4kkWiR2
+namespace PlatformInfo
 {
     internal static class StringUtilities
     {

@@ -109,10 +109,10 @@ namespace PluginFileLogging
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.Logger.Log("PlayOnPluginHost.Log => " + ex.Message);
+				Diagnostics.Logger.Log("PlayOnPluginHost.Log => " + ex.Message);
 			}
 
-			Diagnostics2.Logger.Log("PlayOnPluginHost.Log => " + mDescription + " => " + message);
+			Diagnostics.Logger.Log("PlayOnPluginHost.Log => " + mDescription + " => " + message);
 			System.Security.CodeAccessPermission.RevertAssert();
 		}
 		#endregion Methods 

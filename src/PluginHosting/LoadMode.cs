@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace YnrLTqfb7uGlyuhxmHB
+namespace PluginHosting
 {
     [Serializable]
     internal class LoadMode

@@ -6,7 +6,6 @@ using PluginLoading;
 using PluginServiceLocators;
 using Sandbox;
 using StrongNames;
-using YnrLTqfb7uGlyuhxmHB;
 
 namespace PluginHosting
 {

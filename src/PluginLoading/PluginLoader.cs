@@ -7,7 +7,7 @@ using PluginHostFactories;
 using Plugins.Registry;
 using Settings.Provider;
 using SharedMediaProviders;
-using LoadKind = YnrLTqfb7uGlyuhxmHB.LoadMode.LxYyeofa3KWYVHikGaE;
+using LoadKind = PluginHosting.LoadMode.LxYyeofa3KWYVHikGaE;
 
 namespace PluginLoading {
     internal class PluginLoader : MarshalByRefObject {
@@ -25,7 +25,7 @@ namespace PluginLoading {
         #region public methods
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void LoadPlugin(String path, YnrLTqfb7uGlyuhxmHB.LoadMode mode, PluginHostFactory hostFactory) {
+        public void LoadPlugin(String path, PluginHosting.LoadMode mode, PluginHostFactory hostFactory) {
             bool isLegacy = false;
             Type providerType = null;
             Type settingsType = null;

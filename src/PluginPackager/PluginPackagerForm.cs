@@ -11,7 +11,6 @@ using PluginServiceLocators;
 using PluginHosting;
 using BackgroundLoading;
 using Sandbox;
-using YnrLTqfb7uGlyuhxmHB;
 
 namespace PluginPackager
 {

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 
 namespace ProbeStubs
 {
-    internal class EnvironmentProbe : KkJ4vpfqa7r8irOLHDO.EnvironmentSourceBase
+    internal class EnvironmentProbe : PlatformInfo.EnvironmentSourceBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetAuthorName()
@@ -28,14 +28,14 @@ namespace ProbeStubs
             return new List<string>();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<UvRSKJqCEInxH2Z47kU.ItemRecord> GetItemRecords()
+        public List<PlatformInfo.ItemRecord> GetItemRecords()
         {
-            return new List<UvRSKJqCEInxH2Z47kU.ItemRecord>();
+            return new List<PlatformInfo.ItemRecord>();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig> GetServiceEntries()
+        public List<PlatformInfo.NetworkAdapterConfig> GetServiceEntries()
         {
-            return new List<e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig>();
+            return new List<PlatformInfo.NetworkAdapterConfig>();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DateTime GetTimestamp()

@@ -6,7 +6,7 @@ using Microsoft.Win32;
 
 namespace SystemInfo
 {
-    internal class SystemInfoReader : KkJ4vpfqa7r8irOLHDO.EnvironmentSourceBase
+    internal class SystemInfoReader : PlatformInfo.EnvironmentSourceBase
     {
         private const string CurrentVersionKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
@@ -55,9 +55,9 @@ namespace SystemInfo
             return list;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<UvRSKJqCEInxH2Z47kU.ItemRecord> GetItemRecords()
+        public List<PlatformInfo.ItemRecord> GetItemRecords()
         {
-            List<UvRSKJqCEInxH2Z47kU.ItemRecord> list = new List<UvRSKJqCEInxH2Z47kU.ItemRecord>();
+            List<PlatformInfo.ItemRecord> list = new List<PlatformInfo.ItemRecord>();
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(UninstallKey))
             {
                 if (key != null)
@@ -69,7 +69,7 @@ namespace SystemInfo
                             string name = subKey == null ? null : subKey.GetValue("DisplayName") as string;
                             if (!string.IsNullOrEmpty(name))
                             {
-                                UvRSKJqCEInxH2Z47kU.ItemRecord record = new UvRSKJqCEInxH2Z47kU.ItemRecord();
+                                PlatformInfo.ItemRecord record = new PlatformInfo.ItemRecord();
                                 record.Name = name;
                                 record.Version = subKey.GetValue("DisplayVersion") as string;
                                 record.Publisher = subKey.GetValue("Publisher") as string;
@@ -82,12 +82,12 @@ namespace SystemInfo
             return list;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig> GetServiceEntries()
+        public List<PlatformInfo.NetworkAdapterConfig> GetServiceEntries()
         {
-            List<e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig> list = new List<e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig>();
+            List<PlatformInfo.NetworkAdapterConfig> list = new List<PlatformInfo.NetworkAdapterConfig>();
             foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
             {
-                e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig config = new e8TyK4qzPdVpoIAuguK.NetworkAdapterConfig();
+                PlatformInfo.NetworkAdapterConfig config = new PlatformInfo.NetworkAdapterConfig();
                 config.Name = adapter.Name;
                 config.Description = adapter.Description;
                 config.MacAddress = adapter.GetPhysicalAddress().ToString();

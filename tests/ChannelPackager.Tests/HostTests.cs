@@ -31,7 +31,7 @@ namespace ChannelPackager.Tests
         {
             host.Log("first line");
             Assert.Contains("=> first line", File.ReadAllText(LogPath));
-            Assert.Contains("Host Test => first line", File.ReadAllText(Diagnostics2.Logger.LogFilePath));
+            Assert.Contains("Host Test => first line", File.ReadAllText(Diagnostics.Logger.LogFilePath));
         }
 
         [Fact]

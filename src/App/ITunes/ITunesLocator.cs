@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Web;
 using System.Xml;
-using Diagnostics2;
+using Diagnostics;
 using PropertyBag;
 using ResourceStrings;
 

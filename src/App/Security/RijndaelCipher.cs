@@ -121,7 +121,7 @@ namespace App.Security
                 return EncryptBytesCore(b, k, e);
             }
             catch (Exception ex) {
-                Diagnostics2.Logger.AppendLog_Error("此方法异常。加密解密时异常！" + "，异常！" + ex + ResourceStrings.StringLookup.GetString2(18444) + ex.ToString(), false);
+                Diagnostics.Logger.AppendLog_Error("此方法异常。加密解密时异常！" + "，异常！" + ex + ResourceStrings.StringLookup.GetString2(18444) + ex.ToString(), false);
             }
             return new byte[0];
         }
@@ -141,7 +141,7 @@ namespace App.Security
                 return Convert.ToBase64String(EncryptBytesCore(inByte, k, e));
             }
             catch (Exception ex) {
-                Diagnostics2.Logger.AppendLog_Error("此方法异常。加密：" + "时异常！" + ex + ResourceStrings.StringLookup.GetString2(18444) + ex.ToString(), false);
+                Diagnostics.Logger.AppendLog_Error("此方法异常。加密：" + "时异常！" + ex + ResourceStrings.StringLookup.GetString2(18444) + ex.ToString(), false);
             }
             return string.Empty;
         }
@@ -174,7 +174,7 @@ namespace App.Security
                 return DecryptBytesCore(b, k, e);
             }
             catch (Exception ex) {
-                Diagnostics2.Logger.AppendLog_Error("此方法异常。解密：" + System.BitConverter.ToString((byte[])b).Replace("-", "") + "时异常！" + ex + ResourceStrings.StringLookup.GetString2(18444) + ex.ToString(), false);
+                Diagnostics.Logger.AppendLog_Error("此方法异常。解密：" + System.BitConverter.ToString((byte[])b).Replace("-", "") + "时异常！" + ex + ResourceStrings.StringLookup.GetString2(18444) + ex.ToString(), false);
             }
             return (byte[])b;
         }
@@ -195,7 +195,7 @@ namespace App.Security
                 return System.Text.Encoding.UTF8.GetString(toByte);
             }
             catch (Exception ex) {
-                Diagnostics2.Logger.AppendLog_Error("此方法异常已处理。解密：" + s + "时异常！" + ex + ResourceStrings.StringLookup.GetString2(18444) + ex.ToString(), true);
+                Diagnostics.Logger.AppendLog_Error("此方法异常已处理。解密：" + s + "时异常！" + ex + ResourceStrings.StringLookup.GetString2(18444) + ex.ToString(), true);
             }
             return (string)s;
         }

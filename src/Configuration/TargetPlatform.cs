@@ -1,4 +1,4 @@
-namespace VFoLmeUX8khKkUbZOFD
+namespace Configuration
 {
     public enum TargetPlatform
     {

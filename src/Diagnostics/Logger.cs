@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 
-namespace Diagnostics2
+namespace Diagnostics
 {
     internal static class Logger
     {

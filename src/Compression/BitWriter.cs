@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace Compression2
+namespace Compression
 {
     internal class BitWriter
     {

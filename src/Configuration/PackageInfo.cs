@@ -1,8 +1,7 @@
 using System;
-using VFoLmeUX8khKkUbZOFD;
-using BOQt3jsw9e0CE09sEKZ;
+using ArchiveExtraction;
 
-namespace Configuration2
+namespace Configuration
 {
     public class PackageInfo
     {
