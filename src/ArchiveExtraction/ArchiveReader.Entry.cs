@@ -31,9 +31,9 @@ namespace ArchiveExtraction
     private Stream stream;
     private byte[] extraField;
     private ReadStage Stage;
-    private bool LNOPse1wE0;
-    private EntryExtractor KJiPPybhDX;
-    private int yCFXKHaL3n;
+    private bool entriesLoaded;
+    private EntryExtractor extractor;
+    private int headerReadDepth;
     private long HeaderOffset;
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -15,21 +15,21 @@ namespace ArchiveExtraction
         if (destination == null)
           throw new ArchiveException(ResourceStrings.StringLookup.GetString2(34528));
         GetStream().Seek(GetLength() - 12L, SeekOrigin.Begin);
-        LNOPse1wE0 = EntryLoader.Load(destination, this);
+        entriesLoaded = EntryLoader.Load(destination, this);
         return;
       }
       if (Stage != ReadStage.SFX && Stage != ReadStage.MINDARMOR)
         return;
       if (destination == null)
         throw new ArchiveException(ResourceStrings.StringLookup.GetString2(34528));
-      if (KJiPPybhDX != null) {
-        KJiPPybhDX.Extract(destination);
+      if (extractor != null) {
+        extractor.Extract(destination);
         return;
       }
       int footerSize = GetFooterOffset(Stage);
       GetStream().Seek(GetLength() - footerSize, SeekOrigin.Begin);
       int kind = GetExtractorKind(Stage);
-      KJiPPybhDX = EntryExtractor.Create(destination, kind, GetStream());
+      extractor = EntryExtractor.Create(destination, kind, GetStream());
     }
     
     
@@ -80,7 +80,7 @@ namespace ArchiveExtraction
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ReadLocalHeaderExtra ()
     {
-      yCFXKHaL3n++;
+      headerReadDepth++;
       long position = GetStream().Position;
       GetStream().Seek (HeaderOffset, SeekOrigin.Begin);
       byte[] array0 = new byte[30];
@@ -91,7 +91,7 @@ namespace ArchiveExtraction
       GetStream().Seek (nameLength, SeekOrigin.Current);
       ReadExtraField(GetStream(), extraLength);
       GetStream().Seek (position, SeekOrigin.Begin);
-      yCFXKHaL3n--;
+      headerReadDepth--;
     }
   }
 }

@@ -23,7 +23,7 @@ namespace Diagnostics
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void dnExn53UFb(string message)
+        public static void LogError(string message)
         {
             Write("Error: " + message);
         }

@@ -9,14 +9,14 @@ namespace IniFiles
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void WriteValue(string section, string key, string val)
         {
-            NativeMethods.eOY1edQBdU(section, key, val, this.filePath);
+            NativeMethods.WritePrivateProfileString(section, key, val, this.filePath);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string ReadValue(string section, string key)
         {
             StringBuilder RetVal = new StringBuilder(255);
-            NativeMethods.cVk1ha48FU(section, key, string.Empty, RetVal, 255, this.filePath);
+            NativeMethods.GetPrivateProfileString(section, key, string.Empty, RetVal, 255, this.filePath);
             return RetVal.ToString();
         }
     }

@@ -6,9 +6,9 @@ namespace IniFiles
     internal static class NativeMethods
     {
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, EntryPoint = "WritePrivateProfileStringW")]
-        internal static extern bool eOY1edQBdU(string section, string key, string val, string filePath);
+        internal static extern bool WritePrivateProfileString(string section, string key, string val, string filePath);
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, EntryPoint = "GetPrivateProfileStringW")]
-        internal static extern int cVk1ha48FU(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+        internal static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
     }
 }

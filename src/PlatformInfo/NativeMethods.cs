@@ -9,7 +9,7 @@ namespace PlatformInfo
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         internal struct OsVersionInfo
         {
-            public int O7x1CULbbq;
+            public int OsVersionInfoSize;
             public int MajorVersion;
             public int MinorVersion;
             public int BuildNumber;
@@ -19,7 +19,7 @@ namespace PlatformInfo
             public short ServicePackMajor;
             public short ServicePackMinor;
             public short SuiteMask;
-            public byte AdQr4y0wBu;
+            public byte ProductType;
             public byte Reserved;
         }
 
@@ -27,7 +27,7 @@ namespace PlatformInfo
         private static extern bool GetVersionEx(ref OsVersionInfo versionInfo);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool BFX1nw4dMe(ref OsVersionInfo versionInfo)
+        internal static bool GetOsVersionInfo(ref OsVersionInfo versionInfo)
         {
             if (Environment.OSVersion.Platform != PlatformID.Win32NT)
             {

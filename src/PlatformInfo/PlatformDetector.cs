@@ -28,8 +28,8 @@ namespace PlatformInfo
         {
             System.OperatingSystem osVersion = System.Environment.OSVersion;
             NativeMethods.OsVersionInfo versionInfo = new NativeMethods.OsVersionInfo();
-            versionInfo.O7x1CULbbq = System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeMethods.OsVersionInfo));
-            NativeMethods.BFX1nw4dMe(ref versionInfo);
+            versionInfo.OsVersionInfoSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeMethods.OsVersionInfo));
+            NativeMethods.GetOsVersionInfo(ref versionInfo);
             string name = ResourceStrings.StringLookup.GetString2(15954);
             switch (osVersion.Platform)
             {
@@ -49,16 +49,16 @@ namespace PlatformInfo
                                 name = ResourceStrings.StringLookup.GetString2(16206);
                             else if (osVersion.Version.Minor == 2)
                             {
-                                if (StringUtilities.cU4rb283Vh(89) == 0)
+                                if (StringUtilities.GetSystemMetrics(89) == 0)
                                     name = ResourceStrings.StringLookup.GetString2(16278);
                                 else
                                     name = ResourceStrings.StringLookup.GetString2(16230);
-                                if (versionInfo.AdQr4y0wBu == 1)
+                                if (versionInfo.ProductType == 1)
                                     name = ResourceStrings.StringLookup.GetString2(16320);
                             }
                             break;
                         case 6:
-                            if (versionInfo.AdQr4y0wBu == 1)
+                            if (versionInfo.ProductType == 1)
                             {
                                 switch (osVersion.Version.Minor)
                                 {

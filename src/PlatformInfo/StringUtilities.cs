@@ -4,7 +4,7 @@ namespace PlatformInfo
 {
     internal static class StringUtilities
     {
-        [DllImport("user32.dll", EntryPoint = "GetSystemMetrics")]
-        internal static extern int cU4rb283Vh(int index);
+        [DllImport("user32.dll")]
+        internal static extern int GetSystemMetrics(int index);
     }
 }

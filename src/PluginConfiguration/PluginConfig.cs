@@ -15,7 +15,7 @@ namespace PluginConfiguration
         {
             sessionHost = new ScriptBridge.LuaBridge(delegate(string message) { if (base.Info != null) base.Log(message); });
             ScriptBridge.LuaBridge.LuaState state = sessionHost.GetLuaState();
-            state.nSZ7GNJTNQ(System.IO.File.ReadAllText(path));
+            state.DoString(System.IO.File.ReadAllText(path));
             verifyCredentialsFunction = state["verifylogin"] as string;
             updateUriFunction = state["updateuri"] as string;
             optionsFormFunction = state["optionsform"] as string;
@@ -53,7 +53,7 @@ namespace PluginConfiguration
                     bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(7328)] = password;
                     try
                     {
-                        return (bool)bridge.GetLuaState().nSZ7GNJTNQ(verifyCredentialsFunction)[0];
+                        return (bool)bridge.GetLuaState().DoString(verifyCredentialsFunction)[0];
                     }
                     catch
                     {
@@ -78,7 +78,7 @@ namespace PluginConfiguration
                 if (!string.IsNullOrEmpty(updateUriFunction))
                 {
                     ScriptBridge.LuaBridge bridge = new ScriptBridge.LuaBridge(new ScriptBridge.LuaBridge.LogHandler(base.Log));
-                    string updateUri = bridge.GetLuaState().nSZ7GNJTNQ(updateUriFunction)[0] as string;
+                    string updateUri = bridge.GetLuaState().DoString(updateUriFunction)[0] as string;
                     if (!string.IsNullOrEmpty(updateUri))
                     {
                         return new Uri(updateUri);
@@ -105,7 +105,7 @@ namespace PluginConfiguration
                 bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(16916)] = values;
                 EventHandler finishedHandler = new EventHandler(dialog.OnWorkFinished);
                 bridge.GetLuaState()[ResourceStrings.StringLookup.GetString2(16956)] = finishedHandler;
-                Control control = (Control)bridge.GetLuaState().nSZ7GNJTNQ(optionsFormFunction)[0];
+                Control control = (Control)bridge.GetLuaState().DoString(optionsFormFunction)[0];
                 dialog.HostControl(control);
                 return dialog;
             }

@@ -6,20 +6,20 @@ namespace PluginHosting
     [Serializable]
     internal class LoadMode
     {
-        internal enum LxYyeofa3KWYVHikGaE
+        internal enum LoadKind
         {
             Settings,
             Provider,
             Director
         }
 
-        public static readonly LoadMode Normal = new LoadMode(null, LxYyeofa3KWYVHikGaE.Settings);
+        public static readonly LoadMode Normal = new LoadMode(null, LoadKind.Settings);
 
         private readonly string name;
-        private readonly LxYyeofa3KWYVHikGaE kind;
+        private readonly LoadKind kind;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public LoadMode(string name, LxYyeofa3KWYVHikGaE kind)
+        public LoadMode(string name, LoadKind kind)
         {
             this.name = name;
             this.kind = kind;
@@ -32,7 +32,7 @@ namespace PluginHosting
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public LxYyeofa3KWYVHikGaE GovaeVq8qS()
+        public LoadKind GetKind()
         {
             return kind;
         }

@@ -7,7 +7,7 @@ using PluginHostFactories;
 using Plugins.Registry;
 using Settings.Provider;
 using SharedMediaProviders;
-using LoadKind = PluginHosting.LoadMode.LxYyeofa3KWYVHikGaE;
+using LoadKind = PluginHosting.LoadMode.LoadKind;
 
 namespace PluginLoading {
     internal class PluginLoader : MarshalByRefObject {
@@ -89,7 +89,7 @@ namespace PluginLoading {
                 if (directorType != null)
                     this.DirectorClassName = directorType.Name;
             } else {
-                switch (mode.GovaeVq8qS()) {
+                switch (mode.GetKind()) {
                     case LoadKind.Settings:
                         this.DirectorTypeName = mode.Name;
                         settingsType = assembly.GetType(DirectorTypeName);
@@ -121,7 +121,7 @@ namespace PluginLoading {
                 Settings = new ProviderPluginSettings(legacySettings);
                 ((MediaMallTechnologies.PlayOn.Plugin.Plugin)Settings).Initialize(info);
 
-                if (mode.GovaeVq8qS() != LoadKind.Provider)
+                if (mode.GetKind() != LoadKind.Provider)
                     return;
 
                 IPlayOnProvider legacyProvider = assembly.CreateInstance(providerType.FullName) as IPlayOnProvider;
@@ -130,7 +130,7 @@ namespace PluginLoading {
                 return;
             }
 
-            switch (mode.GovaeVq8qS()) {
+            switch (mode.GetKind()) {
                 case LoadKind.Settings:
                     Settings = CreateSettings(hostFactory, path, assembly, settingsType, settingsAttribute);
                     break;

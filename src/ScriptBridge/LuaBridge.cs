@@ -47,7 +47,7 @@ namespace ScriptBridge
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public object[] nSZ7GNJTNQ(string chunk)
+            public object[] DoString(string chunk)
             {
                 DynValue result = script.DoString(chunk);
                 if (result.Type != DataType.Tuple)

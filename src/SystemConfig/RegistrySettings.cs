@@ -9,11 +9,11 @@ namespace SystemConfig
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static T ReadRegistryValue<T>(string subKey, string name, T defaultValue)
         {
-            return cj5MC6Ittc<T>(subKey, name, defaultValue, false);
+            return ReadRegistryValue<T>(subKey, name, defaultValue, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static T cj5MC6Ittc<T>(string subKey, string name, T defaultValue, bool localMachine)
+        public static T ReadRegistryValue<T>(string subKey, string name, T defaultValue, bool localMachine)
         {
             using (RegistryKey key = (localMachine ? Registry.LocalMachine : Registry.CurrentUser).OpenSubKey(subKey))
             {

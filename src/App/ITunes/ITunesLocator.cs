@@ -55,7 +55,7 @@ namespace App.ITunes
         {
             if (QueryItunesAvailable() == true)
             {
-                return SystemConfig.RegistrySettings.cj5MC6Ittc<int>(StringLookup.GetString2(7988), StringLookup.GetString2(17322), 0, false) == 1;
+                return SystemConfig.RegistrySettings.ReadRegistryValue<int>(StringLookup.GetString2(7988), StringLookup.GetString2(17322), 0, false) == 1;
             }
             return false;
         }
@@ -429,7 +429,7 @@ namespace App.ITunes
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void LogError(object message)
         {
-            Logger.dnExn53UFb(StringLookup.GetString2(18318) + (string)message);
+            Logger.LogError(StringLookup.GetString2(18318) + (string)message);
         }
 
         [ComImport]
