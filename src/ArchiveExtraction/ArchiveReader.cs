@@ -83,11 +83,11 @@ namespace ArchiveExtraction
       headerReadDepth++;
       long position = GetStream().Position;
       GetStream().Seek (HeaderOffset, SeekOrigin.Begin);
-      byte[] array0 = new byte[30];
-      GetStream().Read (array0, 0, array0.Length);
+      byte[] header = new byte[30];
+      GetStream().Read (header, 0, header.Length);
       int index = 26;
-      short nameLength = (short)(array0 [index++] + array0 [index++] * 256);
-      short extraLength = (short)(array0 [index++] + array0 [index++] * 256);
+      short nameLength = (short)(header [index++] + header [index++] * 256);
+      short extraLength = (short)(header [index++] + header [index++] * 256);
       GetStream().Seek (nameLength, SeekOrigin.Current);
       ReadExtraField(GetStream(), extraLength);
       GetStream().Seek (position, SeekOrigin.Begin);

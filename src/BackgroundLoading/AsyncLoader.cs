@@ -102,13 +102,13 @@ namespace BackgroundLoading
         /// 批量进行异步任务。 
         /// </summary> 
         /// <param name="loaders">异步任务列表。其中主线程中赋初值，异步任务完成后，将包含异步任务结果。</param> 
-        /// <param name="c">等待的最长秒数</param> 
+        /// <param name="timeoutSeconds">等待的最长秒数</param> 
         /// <remarks>                    
         /// 实例的方法Load()将在另外的线程中自动运行                    
         /// 当线程完成的时候，自动运行实例的事件OnLoadComplete                
         /// 变量loaders是两个线程之间的共享 
         /// </remarks> 
-        static public void LoadBatch(List<AsyncLoader<T>> loaders, int c)
+        static public void LoadBatch(List<AsyncLoader<T>> loaders, int timeoutSeconds)
         {
             if (loaders.Count == 0)
             {
@@ -123,10 +123,10 @@ namespace BackgroundLoading
             }
             foreach (AsyncLoader<T> loader in loaders)
                 loader.LoadInBackground();
-            var r = AsyncLoader<T>.loadingFinishedEvent.WaitOne(c * 1000, false);
+            var allLoaded = AsyncLoader<T>.loadingFinishedEvent.WaitOne(timeoutSeconds * 1000, false);
             lock (AsyncLoader<T>.GetSyncRoot())
             {
-                AsyncLoader<T>.Log(ResourceStrings.StringLookup.GetString2(6654) + r + ResourceStrings.StringLookup.GetString2(6694) + AsyncLoader<T>.pendingLoaders.Count + ResourceStrings.StringLookup.GetString2(6702));
+                AsyncLoader<T>.Log(ResourceStrings.StringLookup.GetString2(6654) + allLoaded + ResourceStrings.StringLookup.GetString2(6694) + AsyncLoader<T>.pendingLoaders.Count + ResourceStrings.StringLookup.GetString2(6702));
                 loaders.Clear();
                 loaders.AddRange(AsyncLoader<T>.pendingLoaders);
                 AsyncLoader<T>.pendingLoaders.Clear();
@@ -194,7 +194,7 @@ namespace BackgroundLoading
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void FinishLoad(LoadState s, Exception c)
+        protected void FinishLoad(LoadState loadState, Exception error)
         {
             var removed = false;
             var allLoaded = false;
@@ -215,9 +215,9 @@ namespace BackgroundLoading
             if (removed)
             {
                 var allHandled = false;
-                SetState(s);
+                SetState(loadState);
                 if (loadCompleted != null)
-                    loadCompleted(this, c);
+                    loadCompleted(this, error);
                 lock (AsyncLoader<T>.GetSyncRoot())
                 {
                     AsyncLoader<T>.completingLoaders.Remove(this);

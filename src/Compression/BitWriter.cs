@@ -34,22 +34,22 @@ namespace Compression
 
         public void WriteBits(int count, uint value)
         {
-            int num = this.bitCount;
-            uint num2 = this.bitBuffer;
-            while (num >= 8)
+            int bits = this.bitCount;
+            uint buffer = this.bitBuffer;
+            while (bits >= 8)
             {
-                this.stream.WriteByte((byte)(num2 >> 24 & 255u));
-                num2 <<= 8;
-                num -= 8;
+                this.stream.WriteByte((byte)(buffer >> 24 & 255u));
+                buffer <<= 8;
+                bits -= 8;
                 this.byteCount++;
             }
-            this.bitBuffer = (num2 | value << 32 - num - count);
-            this.bitCount = num + count;
+            this.bitBuffer = (buffer | value << 32 - bits - count);
+            this.bitCount = bits + count;
         }
 
         public void WriteByte(byte value)
         {
-            this.WriteBits(8, (uint)value);
+            this.WriteBits(8, value);
         }
 
         public void WriteUInt32(uint value)

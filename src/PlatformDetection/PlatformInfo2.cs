@@ -56,16 +56,16 @@ namespace PlatformDetection
 			string text = Application.StartupPath;
 			if (!text.EndsWith(Path.DirectorySeparatorChar + ResourceStrings.StringLookup.GetString2(170)))
 			{
-				string text2 = Environment.GetEnvironmentVariable(ResourceStrings.StringLookup.GetString2(23540));
-				if (String.IsNullOrEmpty(text2))
+				string programFiles = Environment.GetEnvironmentVariable(ResourceStrings.StringLookup.GetString2(23540));
+				if (String.IsNullOrEmpty(programFiles))
 				{
-					text2 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+					programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 				}
-				if (String.IsNullOrEmpty(text2))
+				if (String.IsNullOrEmpty(programFiles))
 				{
-					text2 = ResourceStrings.StringLookup.GetString2(17316);
+					programFiles = ResourceStrings.StringLookup.GetString2(17316);
 				}
-				text = string.Concat(text2, Path.DirectorySeparatorChar, ResourceStrings.StringLookup.GetString2(170), Path.DirectorySeparatorChar);
+				text = string.Concat(programFiles, Path.DirectorySeparatorChar, ResourceStrings.StringLookup.GetString2(170), Path.DirectorySeparatorChar);
 			}
 			if (!text.EndsWith(Path.DirectorySeparatorChar.ToString()))
 			{
@@ -128,9 +128,9 @@ namespace PlatformDetection
 				{
 					try
 					{
-						using (RegistryKey registryKey2 = registryKey.OpenSubKey(name))
+						using (RegistryKey subKey = registryKey.OpenSubKey(name))
 						{
-							string text = registryKey2.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
+							string text = subKey.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
 							if (((string)displayName).Equals(text, StringComparison.OrdinalIgnoreCase))
 							{
 								return true;
@@ -142,14 +142,14 @@ namespace PlatformDetection
 					}
 				}
 				registryKey = Registry.LocalMachine.OpenSubKey(ResourceStrings.StringLookup.GetString2(23698));
-				foreach (string name2 in registryKey == null ? new string[0] : registryKey.GetSubKeyNames())
+				foreach (string name in registryKey == null ? new string[0] : registryKey.GetSubKeyNames())
 				{
 					try
 					{
-						using (RegistryKey registryKey3 = registryKey.OpenSubKey(name2))
+						using (RegistryKey subKey = registryKey.OpenSubKey(name))
 						{
-							string text3 = registryKey3.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
-							if (((string)displayName).Equals(text3, StringComparison.OrdinalIgnoreCase))
+							string text = subKey.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
+							if (((string)displayName).Equals(text, StringComparison.OrdinalIgnoreCase))
 							{
 								return true;
 							}
@@ -160,14 +160,14 @@ namespace PlatformDetection
 					}
 				}
 				registryKey = Registry.LocalMachine.OpenSubKey(ResourceStrings.StringLookup.GetString2(23830));
-				foreach (string name3 in registryKey == null ? new string[0] : registryKey.GetSubKeyNames())
+				foreach (string name in registryKey == null ? new string[0] : registryKey.GetSubKeyNames())
 				{
 					try
 					{
-						using (RegistryKey registryKey4 = registryKey.OpenSubKey(name3))
+						using (RegistryKey subKey = registryKey.OpenSubKey(name))
 						{
-							string text4 = registryKey4.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
-							if (((string)displayName).Equals(text4, StringComparison.OrdinalIgnoreCase))
+							string text = subKey.GetValue(ResourceStrings.StringLookup.GetString2(23804)) as string;
+							if (((string)displayName).Equals(text, StringComparison.OrdinalIgnoreCase))
 							{
 								return true;
 							}
@@ -325,8 +325,7 @@ namespace PlatformDetection
 				text += ResourceStrings.StringLookup.GetString2(24298);
 			}
 			OperatingSystem operatingSystem = Environment.OSVersion;
-			bool flag = operatingSystem.Version.Major > 6 || (operatingSystem.Version.Major == 6 && operatingSystem.Version.Minor >= 1);
-			if (flag)
+			if (operatingSystem.Version.Major > 6 || (operatingSystem.Version.Major == 6 && operatingSystem.Version.Minor >= 1))
 			{
 				text = string.Concat(new object[]
 				{
@@ -354,8 +353,7 @@ namespace PlatformDetection
 				text += ResourceStrings.StringLookup.GetString2(24298);
 			}
 			OperatingSystem operatingSystem = Environment.OSVersion;
-			bool flag = operatingSystem.Version.Major >= 6 && operatingSystem.Version.Minor >= 1 && operatingSystem.Version.Minor <= 2;
-			if (flag)
+			if (operatingSystem.Version.Major >= 6 && operatingSystem.Version.Minor >= 1 && operatingSystem.Version.Minor <= 2)
 			{
 				text = string.Concat(new object[]
 				{
@@ -383,9 +381,8 @@ namespace PlatformDetection
 				text += ResourceStrings.StringLookup.GetString2(24298);
 			}
 			OperatingSystem operatingSystem = Environment.OSVersion;
-			bool flag = operatingSystem.Version.Major >= 6 && operatingSystem.Version.Minor <= 1;
 			text += ResourceStrings.StringLookup.GetString2(24316);
-			if (flag)
+			if (operatingSystem.Version.Major >= 6 && operatingSystem.Version.Minor <= 1)
 			{
 				text = string.Concat(new object[]
 				{

@@ -22,16 +22,16 @@ namespace PluginFileLogging
 	abstract class FileLoggingPluginHost : PluginHostBases.PluginHostBase
 	{
 		private string mDescription;
-		private string mEffectiveUrl;
+		private string logFileStem;
 		private string logFilePath;
 		private object lockObject;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected FileLoggingPluginHost(string pluginServerPath, string pluginLibraryPath)
+		protected FileLoggingPluginHost(string pluginId, string pluginName)
 		{
-			mDescription = pluginLibraryPath;
-			mEffectiveUrl = Path.Combine(Path.GetTempPath(), pluginServerPath);
-			logFilePath = mEffectiveUrl + ".log";
+			mDescription = pluginName;
+			logFileStem = Path.Combine(Path.GetTempPath(), pluginId);
+			logFilePath = logFileStem + ".log";
 			lockObject = new object();
 		}
 
@@ -69,7 +69,7 @@ namespace PluginFileLogging
 
 									try
 									{
-										File.Copy(logFilePath, mEffectiveUrl + ResourceStrings.StringLookup.GetString2(248), true);
+										File.Copy(logFilePath, logFileStem + ResourceStrings.StringLookup.GetString2(248), true);
 
 										fs = new FileStream(logFilePath, FileMode.Create, System.Security.AccessControl.FileSystemRights.AppendData, FileShare.ReadWrite, 4096, FileOptions.None);
 										sw = new StreamWriter(fs, UTF8Encoding.UTF8);

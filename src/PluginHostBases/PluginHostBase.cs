@@ -39,7 +39,7 @@ namespace PluginHostBases
 				{
 					new RegistryPermission(PermissionState.Unrestricted).Assert();
 
-					switch ((int)SystemConfig.RegistrySettings.DetectVersionBand())
+					switch (SystemConfig.RegistrySettings.DetectVersionBand())
 					{
 						case 500:
 							q = Quality.Low;

@@ -27,7 +27,7 @@ namespace PluginHostFactories
 			return null;
 		}
 
-		public abstract PluginHost Create(string pluginServerPath, string pluginLibraryPath);
+		public abstract PluginHost Create(string pluginId, string pluginName);
 		#endregion Methods 
 	}
 }

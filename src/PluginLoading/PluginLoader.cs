@@ -15,7 +15,7 @@ namespace PluginLoading {
         public byte[] PublicKeyToken;
         public string AssemblyTitle;
         public string ProviderTypeName;
-        public string DirectorTypeName;
+        public string SettingsTypeName;
         public string DirectorClassName;
 
         public PluginProvider Provider;
@@ -85,14 +85,14 @@ namespace PluginLoading {
                     throw new Exception(String.Format(ResourceStrings.StringLookup.GetString2(19890), Path.GetFileName(path)));
 
                 this.ProviderTypeName = providerType.Name;
-                this.DirectorTypeName = settingsType.Name;
+                this.SettingsTypeName = settingsType.Name;
                 if (directorType != null)
                     this.DirectorClassName = directorType.Name;
             } else {
                 switch (mode.GetKind()) {
                     case LoadKind.Settings:
-                        this.DirectorTypeName = mode.Name;
-                        settingsType = assembly.GetType(DirectorTypeName);
+                        this.SettingsTypeName = mode.Name;
+                        settingsType = assembly.GetType(SettingsTypeName);
                         settingsAttribute = SettingsAttribute.Create(settingsType);
                         break;
                     case LoadKind.Provider:
@@ -119,7 +119,7 @@ namespace PluginLoading {
                 PluginHost host = hostFactory.Create(legacySettings.ID, legacySettings.Name);
                 PluginInfo info = new RegistryOptionsPlugin(legacySettings, host, path, version);
                 Settings = new ProviderPluginSettings(legacySettings);
-                ((MediaMallTechnologies.PlayOn.Plugin.Plugin)Settings).Initialize(info);
+                Settings.Initialize(info);
 
                 if (mode.GetKind() != LoadKind.Provider)
                     return;
@@ -146,7 +146,7 @@ namespace PluginLoading {
                     break;
             }
 
-            ((MediaMallTechnologies.PlayOn.Plugin.Plugin)Settings).Info.Module = path;
+            Settings.Info.Module = path;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -160,7 +160,7 @@ namespace PluginLoading {
             PluginHost host = ((PluginHostFactory)hostFactory).Create(settingsAttribute.ID, settingsAttribute.Name);
             PluginInfo info = new PluginInfo(host, (String)path, (Assembly)assembly, settingsAttribute);
             PluginSettings settings = Activator.CreateInstance(settingsType) as PluginSettings;
-            ((MediaMallTechnologies.PlayOn.Plugin.Plugin)settings).Initialize(info);
+            settings.Initialize(info);
             return settings;
         }
 

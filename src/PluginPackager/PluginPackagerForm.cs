@@ -557,11 +557,11 @@ namespace PluginPackager
                     new AsyncLoader<ScriptPlugin>.LogHandler(LoaderLog);
                 ScriptPlugin script = new ScriptPlugin(path);
                 AsyncLoader<ScriptPlugin>.StartLoader(script);
-                name = ((Plugin)script.GetScript()).Info.Name;
-                version = ((Plugin)script.GetScript()).Info.Version;
-                description = ((Plugin)script.GetScript()).Info.Description;
-                link = ((Plugin)script.GetScript()).Info.Link;
-                image = (Image)((Plugin)script.GetScript()).Info.Image;
+                name = script.GetScript().Info.Name;
+                version = script.GetScript().Info.Version;
+                description = script.GetScript().Info.Description;
+                link = script.GetScript().Info.Link;
+                image = (Image)script.GetScript().Info.Image;
             }
             else
             {
@@ -571,11 +571,11 @@ namespace PluginPackager
                 SandboxedPlugin plugin = new SandboxedPlugin(path,
                     AppDomainSandbox.TrustLevel.Fullest, LoadMode.Normal);
                 AsyncLoader<SandboxedPlugin>.StartLoader(plugin);
-                name = ((Plugin)plugin.GetSettings()).Info.Name;
-                version = ((Plugin)plugin.GetSettings()).Info.Version;
-                description = ((Plugin)plugin.GetSettings()).Info.Description;
-                link = ((Plugin)plugin.GetSettings()).Info.Link;
-                image = (Image)((Plugin)plugin.GetSettings()).Info.Image;
+                name = plugin.GetSettings().Info.Name;
+                version = plugin.GetSettings().Info.Version;
+                description = plugin.GetSettings().Info.Description;
+                link = plugin.GetSettings().Info.Link;
+                image = (Image)plugin.GetSettings().Info.Image;
             }
 
             nameTextBox.Text = name;
@@ -592,7 +592,7 @@ namespace PluginPackager
                 imagePictureBox.Image.Dispose();
             imagePictureBox.Image = image;
             string imagePath = tempDirectory + ResourceStrings.StringLookup.GetString2(21756);
-            image.Save(tempDirectory + ResourceStrings.StringLookup.GetString2(21756),
+            image.Save(imagePath,
                 System.Drawing.Imaging.ImageFormat.Png);
             imagePathTextBox.Text = imagePath;
         }

@@ -41,11 +41,11 @@ namespace PluginServiceFactories
 		#endregion Methods 
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public override PluginHost Create(string pluginServerPath, string pluginLibraryPath)
+		public override PluginHost Create(string pluginId, string pluginName)
 		{
 			Type type = typeof(H);
 			System.Reflection.ConstructorInfo ci = type.GetConstructor(new Type[] { typeof(string), typeof(string) });
-			return (PluginHost)ci.Invoke(new object[] { pluginServerPath, pluginLibraryPath });
+			return (PluginHost)ci.Invoke(new object[] { pluginId, pluginName });
 		}
 	}
 }

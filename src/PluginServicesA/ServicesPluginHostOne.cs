@@ -17,8 +17,8 @@ namespace PluginServicesA
 	class ServicesPluginHostOne : PluginFileLogging.FileLoggingPluginHost
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public ServicesPluginHostOne(string pluginServerPath, string pluginLibraryPath)
-			: base(pluginServerPath, pluginLibraryPath)
+		public ServicesPluginHostOne(string pluginId, string pluginName)
+			: base(pluginId, pluginName)
 		{
 		}
 

@@ -17,8 +17,8 @@ namespace PluginServicesB
 	class ServicesPluginHostTwo : PluginFileLogging.FileLoggingPluginHost
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public ServicesPluginHostTwo(string pluginServerPath, string pluginLibraryPath)
-			: base(pluginServerPath, pluginLibraryPath)
+		public ServicesPluginHostTwo(string pluginId, string pluginName)
+			: base(pluginId, pluginName)
 		{
 		}
 

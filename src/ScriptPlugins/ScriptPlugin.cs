@@ -42,7 +42,7 @@ namespace ScriptPlugins {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void LoadAll(Int32 batchSize, AsyncLoader<ScriptPlugin>.LoadCompletedHandler onLoadComplete, Object callback) {
+        public static void LoadAll(Int32 timeoutSeconds, AsyncLoader<ScriptPlugin>.LoadCompletedHandler onLoadComplete, Object callback) {
             AsyncLoader<ScriptPlugin>.ResetState();
             List<AsyncLoader<ScriptPlugin>> scripts = new List<AsyncLoader<ScriptPlugin>>();
             try {
@@ -69,7 +69,7 @@ namespace ScriptPlugins {
                     AsyncLoader<ScriptPlugin>.Log(String.Concat(ResourceStrings.StringLookup.GetString2(19378), ex.Message));
                 }
             } finally {
-                AsyncLoader<ScriptPlugin>.LoadBatch(scripts, batchSize);
+                AsyncLoader<ScriptPlugin>.LoadBatch(scripts, timeoutSeconds);
             }
         }
 
@@ -97,7 +97,7 @@ namespace ScriptPlugins {
                 }
 
                 config = new PluginConfig(filePath);
-                if (!((MediaMallTechnologies.PlayOn.Plugin.Plugin)config).Info.Enabled) {
+                if (!config.Info.Enabled) {
                     FinishLoad(LoadState.Disabled, null);
                     return;
                 }

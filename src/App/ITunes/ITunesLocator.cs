@@ -20,7 +20,7 @@ namespace App.ITunes
 
         internal static bool? QueryItunesAvailable()
         {
-            if (!itunesAvailable.HasValue || !itunesAvailable.HasValue)
+            if (!itunesAvailable.HasValue)
             {
                 try
                 {
@@ -175,17 +175,17 @@ namespace App.ITunes
             List<string> list = new List<string>();
             if (File.Exists((string)path))
             {
-                List<object> list2 = ReadPlist(path, StringLookup.GetString2(17868));
-                if (list2 != null && list2.Count > 0)
+                List<object> plist = ReadPlist(path, StringLookup.GetString2(17868));
+                if (plist != null && plist.Count > 0)
                 {
                     try
                     {
-                        PropertyBag2 tracks = (list2[0] as PropertyBag2)[StringLookup.GetString2(17868)] as PropertyBag2;
+                        PropertyBag2 tracks = (plist[0] as PropertyBag2)[StringLookup.GetString2(17868)] as PropertyBag2;
                         foreach (KeyValuePair<string, object> item in tracks)
                         {
                             list.Add(ToLocalFilePath((item.Value as PropertyBag2)[StringLookup.GetString2(474)] as string).ToLower());
                         }
-                        list2 = null;
+                        plist = null;
                     }
                     catch (Exception thrower)
                     {
@@ -201,15 +201,15 @@ namespace App.ITunes
             List<object> list = new List<object>();
             try
             {
-                bool flag = false;
+                bool exists = false;
                 try
                 {
-                    flag = File.Exists((string)path);
+                    exists = File.Exists((string)path);
                 }
                 catch
                 {
                 }
-                if (flag)
+                if (exists)
                 {
                     XmlReaderSettings settings = new XmlReaderSettings();
                     settings.IgnoreComments = true;
@@ -319,10 +319,10 @@ namespace App.ITunes
                                         ((XmlReader)source).Read();
                                         string key = ((XmlReader)source).Value;
                                         ((XmlReader)source).Read();
-                                        bool flag = true;
+                                        bool keyFound = true;
                                         if (!string.IsNullOrEmpty((string)keyFilter) && ((string)keyFilter).ToLower() != key.ToLower())
                                         {
-                                            flag = false;
+                                            keyFound = false;
                                             while (((XmlReader)source).ReadToNextSibling(StringLookup.GetString2(18050)))
                                             {
                                                 ((XmlReader)source).Read();
@@ -330,12 +330,12 @@ namespace App.ITunes
                                                 ((XmlReader)source).Read();
                                                 if (((string)keyFilter).ToLower() == key.ToLower())
                                                 {
-                                                    flag = true;
+                                                    keyFound = true;
                                                     break;
                                                 }
                                             }
                                         }
-                                        if (flag)
+                                        if (keyFound)
                                         {
                                             object obj = ParsePlistNode(source, null, string.Empty);
                                             if (target != null)
@@ -349,20 +349,20 @@ namespace App.ITunes
                                     {
                                         ((XmlReader)source).Read();
                                         string content = ((XmlReader)source).ReadContentAsString();
-                                        int result3;
-                                        if (int.TryParse(content, out result3))
+                                        int intValue;
+                                        if (int.TryParse(content, out intValue))
                                         {
-                                            return result3;
+                                            return intValue;
                                         }
-                                        long result2;
-                                        if (long.TryParse(content, out result2))
+                                        long longValue;
+                                        if (long.TryParse(content, out longValue))
                                         {
-                                            return result2;
+                                            return longValue;
                                         }
-                                        double result;
-                                        if (double.TryParse(content, out result))
+                                        double doubleValue;
+                                        if (double.TryParse(content, out doubleValue))
                                         {
-                                            return result;
+                                            return doubleValue;
                                         }
                                         break;
                                     }
