@@ -481,11 +481,10 @@ namespace Sandbox
                 domains.Values.CopyTo(copy, 0);
                 domains.Clear();
             }
-            AppDomain[] all = copy;
-            for(int i = 0; i < all.Length;
+            for(int i = 0; i < copy.Length;
             i++)
             {
-                AppDomain domain = all[i];
+                AppDomain domain = copy[i];
                 try
                 {
                     AppDomain.Unload(domain);

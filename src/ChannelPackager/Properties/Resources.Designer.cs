@@ -22,11 +22,9 @@ namespace ChannelPackager.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                global::System.Resources.ResourceManager c = default(global::System.Resources.ResourceManager);
                 if (object.ReferenceEquals(resourceMan, null))
                 {
-                    c = new global::System.Resources.ResourceManager("ChannelPackager.Properties.Resources", typeof(Resources).Assembly);
-                    resourceMan = c;
+                    resourceMan = new global::System.Resources.ResourceManager("ChannelPackager.Properties.Resources", typeof(Resources).Assembly);
                 }
                 return resourceMan;
             }
