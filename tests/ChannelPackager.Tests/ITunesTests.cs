@@ -78,6 +78,7 @@ namespace ChannelPackager.Tests
         [InlineData("file:///tmp/x/a%20b.mp3", "/tmp/x/a b.mp3")]
         [InlineData("file://localhost/tmp/x/a.mp3", "")]
         [InlineData("file://localhost///tmp/x/a+b%2541.mp3", "/tmp/x/a+b%41.mp3")]
+        [InlineData("file://localhost/C:/Music/Simon%20+%20Garfunkel/50%25%20Off.mp3", "C:\\Music\\Simon + Garfunkel\\50% Off.mp3")]
         public void ToLocalFilePath(string location, string expected)
         {
             Assert.Equal(expected, ITunesLocator.ToLocalFilePath(location));

@@ -414,7 +414,7 @@ namespace App.ITunes
                     Uri uri = new Uri(path);
                     if (uri.HostNameType != UriHostNameType.Unknown)
                     {
-                        return uri.LocalPath;
+                        return path.StartsWith(StringLookup.GetString2(18212)) ? uri.LocalPath : Uri.UnescapeDataString(uri.LocalPath);
                     }
                     return HttpUtility.UrlDecode(path);
                 }
